@@ -47,6 +47,7 @@ namespace NeocronSuite.Plugins.NeocronIntegration.ViewModel
         public NeocronDiagnosticsViewModel(Process process)
         {
             _process = process;
+            _process.EnableRaisingEvents = true;
             _process.Exited += _process_Exited;
 
             FileAccess = new ObservableCollection<NeocronFileAccessViewModel>();
