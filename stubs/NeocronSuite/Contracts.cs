@@ -1,13 +1,13 @@
 // Stand-in for the host program's contracts library (NeocronSuite.Contracts.*): only the members
 // that the plug-in calls, written from its callers.
 using System;
-using System.ComponentModel;
 using System.Windows;
 using System.Windows.Media;
 using NeocronSuite.Contracts.Logging;
 using NeocronSuite.Contracts.Messages;
 using NeocronSuite.Contracts.Services;
 using NeocronSuite.Contracts.ViewModels;
+using NeocronSuite.Core.ViewModels;
 using uneX.Hurricane.Plugins;
 
 namespace NeocronSuite.Contracts
@@ -108,11 +108,9 @@ namespace NeocronSuite.Contracts.ViewModels
     /// <summary>
     /// A pane that the host shows while IsVisible is true.
     /// </summary>
-    public class DockManagerPaneViewModel : INotifyPropertyChanged
+    public class DockManagerPaneViewModel : ViewModel<DockManagerPaneViewModel>
     {
         private bool _isVisible;
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public bool IsVisible
         {
@@ -120,7 +118,7 @@ namespace NeocronSuite.Contracts.ViewModels
             set
             {
                 _isVisible = value;
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("IsVisible"));
+                Notify("IsVisible");
             }
         }
     }
@@ -128,11 +126,9 @@ namespace NeocronSuite.Contracts.ViewModels
     /// <summary>
     /// A ribbon button whose icon the host binds to.
     /// </summary>
-    public class RibbonButtonViewModel : INotifyPropertyChanged
+    public class RibbonButtonViewModel : ViewModel<RibbonButtonViewModel>
     {
         private ImageSource _icon;
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public ImageSource Icon
         {
@@ -140,7 +136,7 @@ namespace NeocronSuite.Contracts.ViewModels
             set
             {
                 _icon = value;
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Icon"));
+                Notify("Icon");
             }
         }
     }
