@@ -107,14 +107,16 @@ namespace NeocronSuite.Plugins.NeocronIntegration.ViewModel
         private void _timer_Elapsed(object sender, ElapsedEventArgs e)
         {
             // After the process exits, no more status updates are posted, because its figures are
-            // no longer readable.
+            // no longer readable. They are read here on the timer thread: if the process exits
+            // after the check, the timer swallows the exception instead of the UI thread.
             if (_process == null || _process.HasExited) return;
+            var message = string.Format("Instance running - Name: {0} PID: {1} Threads: {2} Handles: {3} Prio: {4}", _process.ProcessName,
+                _process.Id, _process.Threads.Count, _process.HandleCount, _process.PriorityClass);
             ExecuteInUiThread(() =>
             {
                 Statics.HostCommunicationManager.SetStatusColor(System.Drawing.Color.OrangeRed);
                 var uiMgr = IoC.Get<IStatusUpdateService>(false);
-                uiMgr?.ShowMessage(string.Format("Instance running - Name: {0} PID: {1} Threads: {2} Handles: {3} Prio: {4}", _process.ProcessName,
-                    _process.Id, _process.Threads.Count, _process.HandleCount, _process.PriorityClass), false);
+                uiMgr?.ShowMessage(message, false);
             }, DispatcherPriority.Background);
 
         }
@@ -193,10 +195,9 @@ namespace NeocronSuite.Plugins.NeocronIntegration.ViewModel
         {
             ExecuteInUiThread(() =>
             {
-                // Lines are split on "\r", and "\n" is then removed. For example, "a\r\nb\r\n"
-                // gives "a", "\nb" and "\n": the last is skipped as whitespace, and "\nb" becomes
-                // "b". Text joined only by "\n", such as "a\nb", becomes the single entry "ab".
-                var lines = text.Split(new string[] { "\r" }, StringSplitOptions.RemoveEmptyEntries);
+                // Lines are split on "\r" and on "\n", so "a\r\nb", "a\nb" and "a\rb" each give
+                // the entries "a" and "b".
+                var lines = text.Split(new string[] { "\r", "\n" }, StringSplitOptions.RemoveEmptyEntries);
                 foreach (var line in lines)
                 {
                     if (string.IsNullOrWhiteSpace(line)) continue;

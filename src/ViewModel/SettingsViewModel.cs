@@ -396,8 +396,7 @@ namespace NeocronSuite.Plugins.NeocronIntegration.ViewModel
 
         /// <summary>
         /// Compiles map source to a world file in temporary files, then offers to open and save the
-        /// result. Both temporary files are deleted afterwards, but only on the path that reaches
-        /// the end of the completion callback.
+        /// result, or says that compiling failed. Both temporary files are deleted afterwards.
         /// </summary>
         private void CompileMap(byte[] data, bool is3dt = false)
         {
@@ -422,8 +421,9 @@ namespace NeocronSuite.Plugins.NeocronIntegration.ViewModel
                     // sees the finished output.
                     StartApplication(_settings.CliCompiler, compilerArguments);
                 }
-                catch (Exception)
+                catch (Exception exception)
                 {
+                    Log($"Compiling failed: {exception.Message}", Contracts.Logging.LogLevel.Debug);
                 }
             },()=>
             {
@@ -431,43 +431,48 @@ namespace NeocronSuite.Plugins.NeocronIntegration.ViewModel
                 // priority.
                 ExecuteInUiThread(() =>
                 {
-                    if (!File.Exists(bspFile))
+                    try
                     {
-                        // These early returns skip the temporary file cleanup at the end of this
-                        // callback.
-                        return;
-                    }
+                        if (!File.Exists(bspFile))
+                        {
+                            return;
+                        }
 
-                    var info = new FileInfo(bspFile);
-                    if (info.Length == 0L)
-                    {
-                        return;
-                    }
-                    if ((System.Windows.Forms.MessageBox.Show("The compile process is completed. Do you want to open the map?", "Map Compiler", System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Asterisk)) == System.Windows.Forms.DialogResult.Yes)
-                    {
-                        // OpenBsp reads the world from a copy of the bytes it is given, so
-                        // deleting bspFile below does not affect it.
-                        OpenBsp(File.ReadAllBytes(bspFile));
-                    }
-                    if ((System.Windows.Forms.MessageBox.Show("Do you want to save the map?", "Map Compiler", System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Asterisk)) == System.Windows.Forms.DialogResult.Yes)
-                    {
-                        var text = new System.Windows.Forms.SaveFileDialog
+                        var info = new FileInfo(bspFile);
+                        if (info.Length == 0L)
                         {
-                            Filter = "Neocron World File (*.bsp)|*.bsp|All files (*.*)|*.*",
-                            RestoreDirectory = true
-                        };
-                        if (text.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                            System.Windows.Forms.MessageBox.Show("The compile process failed.", "Map Compiler", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+                            return;
+                        }
+                        if ((System.Windows.Forms.MessageBox.Show("The compile process is completed. Do you want to open the map?", "Map Compiler", System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Asterisk)) == System.Windows.Forms.DialogResult.Yes)
                         {
-                            File.WriteAllBytes(text.FileName, File.ReadAllBytes(bspFile));
+                            // OpenBsp reads the world from a copy of the bytes it is given, so
+                            // deleting bspFile below does not affect it.
+                            OpenBsp(File.ReadAllBytes(bspFile));
+                        }
+                        if ((System.Windows.Forms.MessageBox.Show("Do you want to save the map?", "Map Compiler", System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Asterisk)) == System.Windows.Forms.DialogResult.Yes)
+                        {
+                            var text = new System.Windows.Forms.SaveFileDialog
+                            {
+                                Filter = "Neocron World File (*.bsp)|*.bsp|All files (*.*)|*.*",
+                                RestoreDirectory = true
+                            };
+                            if (text.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                            {
+                                File.WriteAllBytes(text.FileName, File.ReadAllBytes(bspFile));
+                            }
                         }
                     }
-                    if (File.Exists(mapFile))
+                    finally
                     {
-                        File.Delete(mapFile);
-                    }
-                    if (File.Exists(bspFile))
-                    {
-                        File.Delete(bspFile);
+                        if (File.Exists(mapFile))
+                        {
+                            File.Delete(mapFile);
+                        }
+                        if (File.Exists(bspFile))
+                        {
+                            File.Delete(bspFile);
+                        }
                     }
                 },DispatcherPriority.Background);
             }, "Compiling world...");
@@ -477,7 +482,7 @@ namespace NeocronSuite.Plugins.NeocronIntegration.ViewModel
         {
             OpenFile(data, file =>
             {
-                StartApplication(_settings.ActorViewerPath, file);
+                StartApplication(_settings.ActorViewerPath, $"\"{file}\"");
         });
         }
         /// <summary>
