@@ -203,7 +203,7 @@ namespace NeocronSuite.Plugins.NeocronIntegration.ViewModel
                     if (string.IsNullOrWhiteSpace(line)) continue;
                     // The timestamp is the time the line is added here, not any time written in
                     // the log itself.
-                    ErrorLog.Add(string.Format("[{0}] {1}", DateTime.Now,line.Replace("\n",string.Empty)));
+                    ErrorLog.Add(string.Format("[{0}] {1}", DateTime.Now, line));
                 }
             }, DispatcherPriority.Background);
 
