@@ -115,8 +115,7 @@ namespace NeocronSuite.Plugins.NeocronIntegration.ViewModel
             ExecuteInUiThread(() =>
             {
                 Statics.HostCommunicationManager.SetStatusColor(System.Drawing.Color.OrangeRed);
-                var uiMgr = IoC.Get<IStatusUpdateService>(false);
-                uiMgr?.ShowMessage(message, false);
+                IoC.Get<IStatusUpdateService>(false)?.ShowMessage(message, false);
             }, DispatcherPriority.Background);
 
         }

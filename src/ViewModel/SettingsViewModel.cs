@@ -274,8 +274,7 @@ namespace NeocronSuite.Plugins.NeocronIntegration.ViewModel
             _settings.HeadersPath = HeadersPath;
             _settings.IsRetailCompileEnabled = IsRetailCompileEnabled;
             _settings.IsNconEnabled = IsNconEnabled;
-            string colorValue = GetDefaultColorValue();
-            _settings.DefaultLightingColor = colorValue;
+            _settings.DefaultLightingColor = GetDefaultColorValue();
             SettingsManager.SaveSettings(_settings);
             IsDirty = false;
         }
@@ -438,19 +437,18 @@ namespace NeocronSuite.Plugins.NeocronIntegration.ViewModel
                             return;
                         }
 
-                        var info = new FileInfo(bspFile);
-                        if (info.Length == 0L)
+                        if (new FileInfo(bspFile).Length == 0)
                         {
                             System.Windows.Forms.MessageBox.Show("The compile process failed.", "Map Compiler", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                             return;
                         }
-                        if ((System.Windows.Forms.MessageBox.Show("The compile process is completed. Do you want to open the map?", "Map Compiler", System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Asterisk)) == System.Windows.Forms.DialogResult.Yes)
+                        if (System.Windows.Forms.MessageBox.Show("The compile process is completed. Do you want to open the map?", "Map Compiler", System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Asterisk) == System.Windows.Forms.DialogResult.Yes)
                         {
                             // OpenBsp reads the world from a copy of the bytes it is given, so
                             // deleting bspFile below does not affect it.
                             OpenBsp(File.ReadAllBytes(bspFile));
                         }
-                        if ((System.Windows.Forms.MessageBox.Show("Do you want to save the map?", "Map Compiler", System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Asterisk)) == System.Windows.Forms.DialogResult.Yes)
+                        if (System.Windows.Forms.MessageBox.Show("Do you want to save the map?", "Map Compiler", System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Asterisk) == System.Windows.Forms.DialogResult.Yes)
                         {
                             var text = new System.Windows.Forms.SaveFileDialog
                             {
@@ -499,13 +497,11 @@ namespace NeocronSuite.Plugins.NeocronIntegration.ViewModel
             {
                 if (line.ToLower().StartsWith("texturelib"))
                 {
-                    var newLine = $"TextureLib \"{_settings.TextureLibraryPath.Replace("\\", "\\\\")}\"";
-                    newLines.Add(newLine);
+                    newLines.Add($"TextureLib \"{_settings.TextureLibraryPath.Replace("\\", "\\\\")}\"");
                 }
                 else if (line.ToLower().StartsWith("headersdir"))
                 {
-                    var newLine = $"HeadersDir \"{_settings.HeadersPath.Replace("\\", "\\\\")}\"";
-                    newLines.Add(newLine);
+                    newLines.Add($"HeadersDir \"{_settings.HeadersPath.Replace("\\", "\\\\")}\"");
                 }
                 else
                 {
