@@ -450,14 +450,14 @@ namespace NeocronSuite.Plugins.NeocronIntegration.ViewModel
                         }
                         if (System.Windows.Forms.MessageBox.Show("Do you want to save the map?", "Map Compiler", System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Asterisk) == System.Windows.Forms.DialogResult.Yes)
                         {
-                            var text = new System.Windows.Forms.SaveFileDialog
+                            var saveFileDialog = new System.Windows.Forms.SaveFileDialog
                             {
                                 Filter = "Neocron World File (*.bsp)|*.bsp|All files (*.*)|*.*",
                                 RestoreDirectory = true
                             };
-                            if (text.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                            if (saveFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                             {
-                                File.WriteAllBytes(text.FileName, File.ReadAllBytes(bspFile));
+                                File.WriteAllBytes(saveFileDialog.FileName, File.ReadAllBytes(bspFile));
                             }
                         }
                     }
