@@ -202,7 +202,6 @@ namespace NeocronSuite.Plugins.NeocronIntegration.ViewModel
             TextureLibraryPath = _settings.TextureLibraryPath;
             HeadersPath = _settings.HeadersPath;
             AlmachimPath = _settings.AlmachimPath;
-            AlmachimPath = _settings.AlmachimPath;
             GenesisEditPath = _settings.GenesisEditPath;
             ActorViewerPath = _settings.ActorViewerPath;
             CliCompilerPath = _settings.CliCompiler;
@@ -609,7 +608,7 @@ namespace NeocronSuite.Plugins.NeocronIntegration.ViewModel
                 if (StartButtonViewModel != null)
                 {
                     StartButtonViewModel.Icon =
-                        uneX.Hurricane.Xaml.ImageSourceHelper.GetResourceImage("/Assets/Icons/red-stop-32.png");
+                        ImageSourceHelper.GetResourceImage("/Assets/Icons/red-stop-32.png");
                 }
                 _neocronIntegration.CommunicationManager.Log($"Trying to start '{exePath}' with arguments '{arguments}'",
                     Contracts.Logging.LogLevel.Debug);
@@ -648,7 +647,7 @@ namespace NeocronSuite.Plugins.NeocronIntegration.ViewModel
             if (StartButtonViewModel != null)
             {
                 StartButtonViewModel.Icon =
-                    uneX.Hurricane.Xaml.ImageSourceHelper.GetResourceImage("/Assets/Icons/play.png");
+                    ImageSourceHelper.GetResourceImage("/Assets/Icons/play.png");
             }
         }
 
