@@ -93,7 +93,7 @@ namespace NeocronSuite.Plugins.NeocronIntegration
 
 
         
-    public void Stop()
+        public void Stop()
         {
 
         }
@@ -168,7 +168,7 @@ namespace NeocronSuite.Plugins.NeocronIntegration
                     }
                 }, DispatcherPriority.Background);
             }
-            catch (Exception e)
+            catch (Exception)
             {
 
             }

@@ -98,7 +98,7 @@ namespace NeocronSuite.Plugins.NeocronIntegration.ViewModel
                     _errorLogParser.IsEnabled = true;
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
 
             }

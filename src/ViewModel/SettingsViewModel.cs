@@ -480,7 +480,7 @@ namespace NeocronSuite.Plugins.NeocronIntegration.ViewModel
             OpenFile(data, file =>
             {
                 StartApplication(_settings.ActorViewerPath, $"\"{file}\"");
-        });
+            });
         }
         /// <summary>
         /// Rewrites the TextureLib and HeadersDir lines so they point to the configured paths,
